@@ -17,7 +17,7 @@ namespace ZallaVo.Installer.Klassen
 		internal static int Fehler;
 
 
-		internal static async Task Installation(Version version)
+		internal static async Task Installation(Version2 version)
 		{
 			string configOrdner = Path.Combine(Konfig.InstallationsRootOrdner, version.RevitVersion, "Config"); ;
 			string modulesXml = Path.Combine(configOrdner, "Modules.xml");
@@ -105,7 +105,7 @@ namespace ZallaVo.Installer.Klassen
 			Process.Start(startInfo);
 			Application.Current.Shutdown();
 		}
-		internal static async Task OrdnerKopieren(Modul modul, Version version)
+		internal static async Task OrdnerKopieren(Modul modul, Version2 version)
 		{
 			MainWindow.TextBox.AppendText("Ordner wird kopiert: " + modul.OrdnerName + Environment.NewLine);
 

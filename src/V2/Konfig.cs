@@ -2,6 +2,7 @@ using ZallaVo.Installer.Klassen;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
