@@ -79,8 +79,8 @@ namespace ZallaVo.Installer.Klassen
             // Nothing is written when the DLL is missing, so Revit keeps any earlier add-in file.
             if (!File.Exists(AddinDll))
             {
-                MainWindow.TextBox.AppendText("Datei existiert nicht: " + Konfig.ProgrammDLL);
-                System.Windows.MessageBox.Show("Datei existiert nicht: " + Konfig.ProgrammDLL);
+                MainWindow.TextBox?.AppendText("Datei existiert nicht: " + AddinDll);
+                System.Windows.MessageBox.Show("Datei existiert nicht: " + AddinDll);
                 return;
             }
 

@@ -39,8 +39,7 @@ namespace ZallaVo.Installer.V2
             // The default install path is the user's Documents folder.
             InstallationsPfad = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             RevitVersionInstalliert = RevitVersion.VersionsListeLesen();
-            // Last() throws InvalidOperationException if VersionsListeLesen returns an empty list.
-            RevitVersionAuswahl = RevitVersionInstalliert.Last();
+            RevitVersionAuswahl = RevitVersionInstalliert.LastOrDefault();
 
             Logging.Schreiben("Konfig gelsen");
         }
