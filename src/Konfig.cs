@@ -27,7 +27,7 @@ namespace ZallaVo.Installer
         internal static string VersionsPfad => Path.Combine(InstallationsRootOrdner, RevitVersion);
         internal static string ProgrammDLL => Path.Combine(VersionsPfad, "Program", "Zallavo.Revit.dll");
 
-        internal static string AddinDatei = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Autodesk\Revit\Addins", Konfig.RevitVersion);
+        internal static string AddinDatei = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Autodesk\Revit\Addins", Konfig.RevitVersion, "ZallaVo.Revit.addin");
 
         internal static async Task KonfigXmlLesen()
         {
@@ -61,7 +61,7 @@ namespace ZallaVo.Installer
             {
                 try
                 {
-                    System.IO.Stream daten = await client.GetStreamAsync(KonfigXmlUrl);
+                    System.IO.Stream daten = new MemoryStream(await client.GetByteArrayAsync(KonfigXmlUrl));
 
                     System.Console.WriteLine("Datei erfolgreich heruntergeladen und gespeichert.");
                     return daten;

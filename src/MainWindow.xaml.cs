@@ -49,6 +49,7 @@ namespace ZallaVo.Installer
             {
                 btnInstallPfad.Click -= BtnInstallPfad_Click;
                 btnInstall.Click -= BtnInstall_Click;
+                btnLogCopy.Click -= BtnLogCopy_Click;
             }
         }
 
@@ -74,6 +75,8 @@ namespace ZallaVo.Installer
         {
             string ordner = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Autodesk\Revit\Addins\"+version);
 
+            checkBox.Checked -= CheckBox_Checked_Unchecked;
+            checkBox.Unchecked -= CheckBox_Checked_Unchecked;
             checkBox.Checked += CheckBox_Checked_Unchecked;
             checkBox.Unchecked += CheckBox_Checked_Unchecked;
 
@@ -153,6 +156,7 @@ namespace ZallaVo.Installer
         private async void ComboBoxLesen()
         {
             await Konfig.KonfigXmlLesen();
+            if (Konfig.VersionsListe == null) return;
 
             // Where is lazy, so the combo box enumerates whatever VersionsListe holds when it
             // reads the items.

@@ -66,12 +66,20 @@ namespace ZallaVo.Installer
             }
         }
 
-        private void ButtenInstallieren_Click(object sender, RoutedEventArgs e)
+        private async void ButtenInstallieren_Click(object sender, RoutedEventArgs e)
         {
-            Installieren();
+            try
+            {
+                await Installieren();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Fehler bei der Installation:\n" + ex.Message, "Installation fehlgeschlagen",
+                    MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
-        private async void Installieren()
+        private async Task Installieren()
         {
             if (xmlDoc == null) return;
 
@@ -220,7 +228,7 @@ namespace ZallaVo.Installer
         {
             try
             {
-                MailMessage mail = new MailMessage();
+                using MailMessage mail = new MailMessage();
                 mail.From = new MailAddress("license@hersteller.example");
                 mail.To.Add("license@hersteller.example");
 
@@ -239,7 +247,7 @@ namespace ZallaVo.Installer
                 mail.Body = body;
                 mail.IsBodyHtml = false;
 
-                SmtpClient smtpServer = new SmtpClient("smtp.hersteller.example");
+                using SmtpClient smtpServer = new SmtpClient("smtp.hersteller.example");
                 smtpServer.Port = 587;
                 smtpServer.Credentials = new NetworkCredential("<SMTP_USER>", "<SMTP_PASSWORD>");
                 smtpServer.EnableSsl = true;
@@ -265,13 +273,12 @@ namespace ZallaVo.Installer
                 Logging.Schreiben("installation: " + KonfigV2.RevitVersionAuswahl.ToolsOrdner);
             }
 
-            jahrOrdner = RevitVersionV2.OrdnerErstellen(KonfigV2.RevitVersionAuswahl.Version);
-
             string xmlDatei = Path.Combine(KonfigV2.TempPfad,
                                            KonfigV2.RevitVersionAuswahl.Version.ToString(),
                                            KonfigV2.RevitVersionAuswahl.Version.ToString() + ".xml");
             try
             {
+                jahrOrdner = RevitVersionV2.OrdnerErstellen(KonfigV2.RevitVersionAuswahl.Version);
                 await KonfigV2.DownloadToTempAsync(KonfigV2.RevitVersionAuswahl.XmlUrl, xmlDatei);
                 if (File.Exists(xmlDatei) == false)
                 {

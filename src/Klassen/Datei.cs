@@ -95,13 +95,12 @@ namespace ZallaVo.Installer.Klassen
 
             // 1. Datei herunterladen
             Stream daten;
-            // The stream is read after the client has been disposed. Load depends on that stream
-            // still being readable.
+            // The whole file is read while the client is open, so Load reads it from memory.
             using (HttpClient client = new HttpClient())
             {
                 try
                 {
-                    daten = await client.GetStreamAsync(datei);
+                    daten = new MemoryStream(await client.GetByteArrayAsync(datei));
 
                     MainWindow.TextBox.AppendText(" - Datei erfolgreich heruntergeladen und gespeichert." + Environment.NewLine);
                 }

@@ -19,6 +19,7 @@ namespace ZallaVo.Installer.Klassen
 
 		internal static async Task Installation(Version2 version)
 		{
+			int fehlerVorher = Fehler;
 			string configOrdner = Path.Combine(Konfig.InstallationsRootOrdner, version.RevitVersion, "Config"); ;
 			string modulesXml = Path.Combine(configOrdner, "Modules.xml");
 			MainWindow.TextBox.AppendText($"Config Ordner: {configOrdner}" + Environment.NewLine);
@@ -41,7 +42,7 @@ namespace ZallaVo.Installer.Klassen
 
 
 			MainWindow.TextBox.AppendText("Installation ist abgeschlossen!" + Environment.NewLine);
-			MessageBox.Show("Die Tools wurden erfolgreich installiert");
+			MessageBox.Show(Fehler == fehlerVorher ? "Die Tools wurden erfolgreich installiert" : "Bei der Installation sind Fehler aufgetreten");
 
 			await InstallerUpdate();
 		}
@@ -50,6 +51,7 @@ namespace ZallaVo.Installer.Klassen
 
 		internal static async Task InstallerUpdate()
 		{
+			int fehlerVorher = Fehler;
 			string zielOrdner = Path.Combine(Konfig.InstallationsRootOrdner, "Installer");
 
 			if (!Directory.Exists(zielOrdner))
@@ -78,6 +80,7 @@ namespace ZallaVo.Installer.Klassen
 			string installerZielUpdateDatei = Path.Combine(installerZielUpdateOrdner, installerName);
 
 			await Datei.DateiHerunterladen(installerQuellUrl, installerZielUpdateDatei);
+			if (Fehler != fehlerVorher) return;
 
 			
 			if (!File.Exists(installerZielDatei))
@@ -168,7 +171,8 @@ namespace ZallaVo.Installer.Klassen
 
 				foreach (string datei in dateien)
 				{
-					string zielDatei = Path.Combine(zielPfad, Path.GetFileName(datei));
+					string zielDatei = Path.Combine(zielPfad, datei.Substring(quellPfad.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
+					Directory.CreateDirectory(Path.GetDirectoryName(zielDatei));
 					File.Copy(datei, zielDatei, true);
 				}
 			}

@@ -108,7 +108,7 @@ namespace ZallaVo.Installer.Klassen
             }
 
             // Absteigend nach ProgramVersion sortiert.
-            return liste.OrderByDescending(x => x.ProgramVersion).ToList();
+            return liste.OrderByDescending(x => System.Version.TryParse(x.ProgramVersion, out System.Version v) ? v : null).ThenByDescending(x => x.ProgramVersion).ToList();
         }
 
         public static Version2 XmlNodeLesen(XmlNode node)
