@@ -267,7 +267,7 @@ namespace ZallaVo.Installer
 
             KonfigV2.RevitVersionAuswahl = comboBoxRevitVersion.SelectedItem as RevitVersionV2;
 
-            if (KonfigV2.RevitVersionAuswahl.ToolsVorhangen)
+            if (KonfigV2.RevitVersionAuswahl.ToolsVorhanden)
             {
                 textBoxInstallationsPfad.Text = KonfigV2.RevitVersionAuswahl.ToolsOrdner;
                 Logging.Schreiben("installation: " + KonfigV2.RevitVersionAuswahl.ToolsOrdner);

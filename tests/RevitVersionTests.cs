@@ -55,7 +55,7 @@ namespace ZallaVo.Installer.Tests
             Assert.Equal(jahr, version.Version);
             Assert.Equal("max.muster", version.AutodeskId);
             Assert.Equal(root, version.ToolsOrdner);
-            Assert.True(version.ToolsVorhangen);
+            Assert.True(version.ToolsVorhanden);
             Assert.False(version.LizenzVorhanden);
         }
 

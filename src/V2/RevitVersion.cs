@@ -17,7 +17,7 @@ namespace ZallaVo.Installer.V2
 
         public bool LizenzVorhanden { get; set; } = false;
 
-        public bool ToolsVorhangen { get { return ToolsOrdner != string.Empty; } }
+        public bool ToolsVorhanden { get { return ToolsOrdner != string.Empty; } }
 
         public string ToolsOrdner { get; set; } = string.Empty;
 
@@ -64,13 +64,13 @@ namespace ZallaVo.Installer.V2
                     }
                 }
 
-                // ToolsOrdner stays empty, and so ToolsVorhangen stays false, unless an add-in
+                // ToolsOrdner stays empty, and so ToolsVorhanden stays false, unless an add-in
                 // file from an earlier install exists for this year.
                 if (AddIn.RevitAddinPruefen(i))
                 {
-                    XmlDocument xMlDocument = new XmlDocument();
-                    xMlDocument.Load(AddIn.RevitAddinDatei(i));
-                    XmlNode xmlNodeAssembly = xMlDocument.SelectSingleNode("//RevitAddIns/AddIn/Assembly");
+                    XmlDocument xmlDocument = new XmlDocument();
+                    xmlDocument.Load(AddIn.RevitAddinDatei(i));
+                    XmlNode xmlNodeAssembly = xmlDocument.SelectSingleNode("//RevitAddIns/AddIn/Assembly");
                     
                     if (xmlNodeAssembly != null)
                     {
