@@ -93,7 +93,7 @@ namespace ZallaVo.Installer.Klassen
 
             MainWindow.TextBox.AppendText("Informationen herunterladen");
 
-            // 1. Datei herunterladen
+            // Datei herunterladen
             Stream daten;
             // The whole file is read while the client is open, so Load reads it from memory.
             using (HttpClient client = new HttpClient())
@@ -117,12 +117,12 @@ namespace ZallaVo.Installer.Klassen
                 }
             }
 
-            // 2) Die XML-Datei lesen
+            // Die XML-Datei lesen
             XmlDocument xmlDoc = new XmlDocument();
             // Malformed XML throws here. Only download errors are caught above.
             xmlDoc.Load(daten);
 
-            // 2) Zum Root-Knoten navigieren
+            // Zum Root-Knoten navigieren
             XmlNode rootNode = xmlDoc.SelectSingleNode("Dateien");
 
             if (rootNode == null)
@@ -130,7 +130,7 @@ namespace ZallaVo.Installer.Klassen
                 return null;
             }
 
-            // 3) Über alle „Datei“-Elemente laufen
+            // Über alle „Datei“-Elemente laufen
             XmlNodeList dateiNodeListe = rootNode.SelectNodes("Datei");
             
             if(dateiNodeListe == null)

@@ -79,13 +79,13 @@ namespace ZallaVo.Installer.Klassen
             }
             else
             {
-                // 2) Xml-Deklaration erstellen und voranstellen
+                // Xml-Deklaration erstellen und voranstellen
                 XmlDeclaration xmlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", "utf-8", "");
                 // The document is still empty at this point, so DocumentElement is null and
                 // InsertBefore adds the declaration as the first node.
                 xmlDoc.InsertBefore(xmlDeclaration, xmlDoc.DocumentElement);
 
-                // 3) Rootknoten <Modules> erstellen und anhängen
+                // Rootknoten <Modules> erstellen und anhängen
                 rootNode = xmlDoc.CreateElement("Modules");
                 xmlDoc.AppendChild(rootNode);
 
@@ -117,7 +117,7 @@ namespace ZallaVo.Installer.Klassen
                 xmlDoc.Save(xmlDatei);
             }
 
-            // 2) Prüfen, ob es schon ein <Modul>-Element gibt
+            // Prüfen, ob es schon ein <Modul>-Element gibt
             XmlNodeList xmlElements = rootNode.SelectNodes("Modul");
 
             if (xmlElements != null && xmlElements.Count > 0)

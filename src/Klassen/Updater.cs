@@ -20,7 +20,7 @@ namespace ZallaVo.Installer.Klassen
 		internal static async Task Installation(Version2 version)
 		{
 			int fehlerVorher = Fehler;
-			string configOrdner = Path.Combine(Konfig.InstallationsRootOrdner, version.RevitVersion, "Config"); ;
+			string configOrdner = Path.Combine(Konfig.InstallationsRootOrdner, version.RevitVersion, "Config");
 			string modulesXml = Path.Combine(configOrdner, "Modules.xml");
 			MainWindow.TextBox.AppendText($"Config Ordner: {configOrdner}" + Environment.NewLine);
 			MainWindow.TextBox.AppendText($"Config Ordner: {modulesXml}" + Environment.NewLine);

@@ -29,12 +29,12 @@ namespace ZallaVo.Installer.Klassen
             }
             else
             {
-                // 2) Xml-Deklaration erstellen und voranstellen
+                // Xml-Deklaration erstellen und voranstellen
                 XmlDeclaration xmlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", "utf-8", "");
                 // The document is still empty, so the declaration becomes the first node.
                 xmlDoc.InsertBefore(xmlDeclaration, xmlDoc.DocumentElement);
 
-                // 3) Rootknoten <Konfig> erstellen und anhängen
+                // Rootknoten <Konfig> erstellen und anhängen
                 rootNode = xmlDoc.CreateElement("Konfig");
                 xmlDoc.AppendChild(rootNode);
 
@@ -50,7 +50,7 @@ namespace ZallaVo.Installer.Klassen
                 xmlDoc.Save(xmlDatei);
             }
 
-            // 2) Prüfen, ob es schon ein <Version>-Element gibt
+            // Prüfen, ob es schon ein <Version>-Element gibt
             XmlNodeList xmlElements = rootNode.SelectNodes("Version");
 
             if (xmlElements != null && xmlElements.Count > 0)

@@ -88,7 +88,7 @@ namespace ZallaVo.Installer.V2
                 // depending on culture.
                 if (DateiGroesse < 1024)
                 {
-                    modul.DownloadGroesse = $"1 kB";
+                    modul.DownloadGroesse = "1 kB";
                 }
                 else if (DateiGroesse < 1024 * 1024)
                 {

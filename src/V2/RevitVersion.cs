@@ -81,7 +81,7 @@ namespace ZallaVo.Installer.V2
                     }
                 }
 
-                Logging.Schreiben($"ToolsOrdner: " + revitVersion.ToolsOrdner);
+                Logging.Schreiben("ToolsOrdner: " + revitVersion.ToolsOrdner);
 
                 versions.Add(revitVersion);
             }
